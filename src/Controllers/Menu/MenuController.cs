@@ -14,6 +14,8 @@ namespace API_PRILAZA.Controllers.Menu
     public  class MenuController: ApiController
     {
         #region ctrlMenu
+        [HttpPost]
+        [Route("SetAddMenuByBusines")]
         public IHttpActionResult SetAddMenuByBusines([FromBody] dynamic data)
         {
             try

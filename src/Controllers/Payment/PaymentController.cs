@@ -52,7 +52,6 @@ namespace API_PRILAZA.Controllers.Payment
                 ClsConection objConn = new ClsConection();
 
                 SqlParameter[] parameters = {
-                    new SqlParameter("@id",idCliente),
                     new SqlParameter("@id",idCliente)
                 };
 

@@ -60,13 +60,13 @@ namespace API_PRILAZA.Controllers.Product
                 int idInUnidades = data["IdInUnid"];
                 int idNegocio = data["IdBusiness"];
                 int idFamilia = data["IdFam"];
-                int cantidad = int.Parse(data["Cant"]);
-                decimal costo = Decimal.Parse(data["Cost"]);
-                decimal precio = Decimal.Parse(data["Price"]);
+                int cantidad = int.Parse((string)data["Cant"]);
+                decimal costo = Decimal.Parse((string)data["Cost"]);
+                decimal precio = Decimal.Parse((string)data["Price"]);
                 string idProveedor = data["IdProveedor"];
                 string urlIm = data["UrlImg"];
-                int tipoImg = int.Parse(data["TypeImg"]);
-                int idUsuario = int.Parse(data["idUsuario"]);            
+                int tipoImg = int.Parse((string)data["TypeImg"]);
+                int idUsuario = int.Parse((string)data["idUsuario"]);            
 
                
                 ClsConection objDr = new ClsConection();
