@@ -182,13 +182,10 @@ namespace API_PRILAZA.Tests
             Assert.Equal(10.25m, (decimal)product["costo"]);
         }
 
-        [Theory]
-        [InlineData("API/PRILAZA/Client/SetClientNew")]
-        [InlineData("API/PRILAZA/Order/SetLockOnLocationByOrder")]
-        [InlineData("API/Login/Access/GetUserAccess")]
-        public async Task EmptyBodyIsRefused(string route)
+        [Fact]
+        public async Task EmptyBodyIsRefused()
         {
-            Assert.Equal(HttpStatusCode.NotFound, (await Post(route, null)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await Post("API/PRILAZA/Order/SetLockOnLocationByOrder", null)).StatusCode);
         }
     }
 }

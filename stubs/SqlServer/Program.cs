@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
 using System.Text;
-using System.Text.RegularExpressions;
 using MySqlConnector;
 
 int port = args.Length > 0 ? int.Parse(args[0]) : 1433;
@@ -46,7 +45,7 @@ class Session(TcpClient client, string mariaDbHost)
                 {
                     case 0x12: SendPreLogin(); break;
                     case 0x10: if (!Login(data)) return; break;
-                    case 0x01: Execute(Encoding.Unicode.GetString(data, SkipHeaders(data), data.Length - SkipHeaders(data)), null); break;
+                    case 0x01: Execute(Encoding.Unicode.GetString(data[SkipHeaders(data)..]), null); break;
                     case 0x03: Execute(null, data); break;
                     case 0x06: Send(w => Done(w, 0xFD, 0x20, 0)); break;
                 }
@@ -157,7 +156,7 @@ class Session(TcpClient client, string mariaDbHost)
 
     static int SkipHeaders(byte[] data) => BitConverter.ToInt32(data, 0);
 
-    // A batch (text) or an RPC request (rpc); a batch that is a bare procedure name calls that procedure.
+    // A batch (text: the bare name of a procedure, as the service sends it) or an RPC request (rpc).
     void Execute(string text, byte[] rpc)
     {
         bool inProc = rpc != null;
@@ -165,11 +164,7 @@ class Session(TcpClient client, string mariaDbHost)
         {
             try
             {
-                MySqlCommand command;
-                if (inProc) command = Call(ReadRpc(rpc, out var name), name);
-                else if (Regex.IsMatch(text, @"^\s*[\w\[\]]+(\.[\w\[\]]*)*\s*$")) command = Call([], text.Trim());
-                else command = new MySqlCommand(text, db);
-                using (command)
+                using (var command = inProc ? Call(ReadRpc(rpc, out var name), name) : Call([], text.Trim()))
                 using (var reader = command.ExecuteReader())
                 {
                     do
