@@ -179,12 +179,12 @@ CREATE OR REPLACE PROCEDURE SP_setOrdenOnLocation(IN idUsuario INT, IN idCliente
   IN idUbicacion INT, IN idInventario INT, IN Cantidad INT, IN UserSurte VARCHAR(50), IN Negocio INT)
 BEGIN
   DECLARE openOrder INT DEFAULT (SELECT u.idOrden FROM ubicacion u WHERE u.idUbicacion = idUbicacion);
-  DECLARE price DECIMAL(12,2) DEFAULT (SELECT i.precio FROM inventario i WHERE i.idInventario = idInventario AND i.idNegocio = Negocio);
-  IF openOrder IS NULL OR NOT EXISTS (SELECT 1 FROM inventario i WHERE i.idInventario = idInventario AND i.idNegocio = Negocio) THEN
+  INSERT INTO ordenDetalle (idOrden, idInventario, Cantidad, Precio, userAtiende, UserSurte)
+    SELECT openOrder, i.idInventario, Cantidad, i.precio, userAtiende, UserSurte FROM inventario i
+    WHERE openOrder IS NOT NULL AND i.idInventario = idInventario AND i.idNegocio = Negocio;
+  IF ROW_COUNT() = 0 THEN
     SELECT 0 AS RESPONSESQL, NULL AS idOrden;
   ELSE
-    INSERT INTO ordenDetalle (idOrden, idInventario, Cantidad, Precio, userAtiende, UserSurte)
-      VALUES (openOrder, idInventario, Cantidad, price, userAtiende, UserSurte);
     SELECT 1 AS RESPONSESQL, openOrder AS idOrden;
   END IF;
 END //
