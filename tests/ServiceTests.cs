@@ -43,11 +43,8 @@ namespace API_PRILAZA.Tests
         static Task<HttpResponseMessage> NewProduct(int business, string name) =>
             Post("API/PRILAZA/Product/SetAddProductOnInventory", new { Name = name, IdTypeProd = 1, IdOriginProd = 2, IdInUnid = 3, IdBusiness = business, IdFam = 4, Cant = "5", Cost = "10.25", Price = "19.50", IdProveedor = "P1", UrlImg = "taco.png", TypeImg = "1", idUsuario = "9" });
 
-        static Task<HttpResponseMessage> Lock(int location, int business) =>
-            Post("API/PRILAZA/Order/SetLockOnLocationByOrder", new { IdUser = 3, IDClient = 4, UserAttending = "mesero", IDLocatacion = location, IDProduct = 0, CantProduct = 0, UserAttend = "cocina", IdBusiness = business.ToString() });
-
-        static Task<HttpResponseMessage> AddToOrder(int location, int product, int business) =>
-            Post("API/PRILAZA/Order/SetOrderRequestAddProduct", new { IdUser = 3, IDClient = 4, UserAttending = "mesero", IDLocatacion = location, IDProduct = product, CantProduct = 2, UserAttend = "cocina", IdBusiness = business.ToString() });
+        static Task<HttpResponseMessage> OrderRequest(string action, int location, int product, int business) =>
+            Post("API/PRILAZA/Order/" + action, new { IdUser = 3, IDClient = 4, UserAttending = "mesero", IDLocatacion = location, IDProduct = product, CantProduct = 2, UserAttend = "cocina", IdBusiness = business.ToString() });
 
         [Fact]
         public async Task CatalogsAndFamilies()
@@ -142,13 +139,13 @@ namespace API_PRILAZA.Tests
         {
             int business = NewId(), location = await NewLocation(business);
             int product = (int)(await Read(NewProduct(business, "Taco")))[0]["idInventario"];
-            Assert.Equal(HttpStatusCode.NotFound, (await AddToOrder(location, product, business)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await OrderRequest("SetOrderRequestAddProduct", location, product, business)).StatusCode);
 
-            var opened = await Read(Lock(location, business));
+            var opened = await Read(OrderRequest("SetLockOnLocationByOrder", location, product, business));
             int order = (int)opened[0]["idOrden"];
-            Assert.Equal(HttpStatusCode.NotFound, (await Lock(location, business)).StatusCode);
-            Assert.Equal(order, (int)(await Read(AddToOrder(location, product, business)))[0]["idOrden"]);
-            Assert.Equal(HttpStatusCode.NotFound, (await AddToOrder(location, product, business + 1)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await OrderRequest("SetLockOnLocationByOrder", location, product, business)).StatusCode);
+            Assert.Equal(order, (int)(await Read(OrderRequest("SetOrderRequestAddProduct", location, product, business)))[0]["idOrden"]);
+            Assert.Equal(HttpStatusCode.NotFound, (await OrderRequest("SetOrderRequestAddProduct", location, product, business + 1)).StatusCode);
 
             var read = await Read(Client.GetAsync("API/PRILAZA/Order/GetOrder/" + order));
             Assert.Equal(location, (int)read["Head"][0]["idUbicacion"]);

@@ -125,8 +125,7 @@ CREATE OR REPLACE PROCEDURE SP_GetEmployedData(IN user VARCHAR(50), IN password 
   FROM empleado e WHERE e.CveEmpleado = user AND e.Pwd = SHA2(password, 256) //
 
 CREATE OR REPLACE PROCEDURE SP_GetCteBusinessData(IN user VARCHAR(150), IN password VARCHAR(50))
-  SELECT c.idCliente, c.nombre, c.apellido1, c.apellido2, c.idGenero, c.telefono, c.email, c.status, c.usuarioMedia, c.redMedia
-  FROM cliente c WHERE c.email = user AND c.Pwd = SHA2(password, 256) AND c.status = 1 //
+  CALL SP_GetCteBusinessDataByID((SELECT c.idCliente FROM cliente c WHERE c.email = user AND c.Pwd = SHA2(password, 256) AND c.status = 1)) //
 
 -- Location: idOrden holds the open order that locks it
 CREATE OR REPLACE PROCEDURE SP_setLocationOnBussines(IN CveLocation INT, IN DesLocation INT, IN IDLocation INT,
