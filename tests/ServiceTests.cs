@@ -38,7 +38,7 @@ namespace API_PRILAZA.Tests
             Post("API/PRILAZA/Client/SetClientNew", new { nombre = "Ana", apellido1 = "Ruiz", apellido2 = "Paz", idGenero = 1, telefono = "5550001", Pwd = pwd, email });
 
         static async Task<int> NewLocation(int business) =>
-            (int)(await Read(Post("API/PRILAZA/Location/SetLocationOnBusiness", new { CveLocation = 7, DesLocation = 2, IDLocation = 1, IDBussiness = business, attending = 1 })))[0]["idUbicacion"];
+            (int)(await Read(Post("API/PRILAZA/Location/SetLocationOnBusiness", new { CveLocation = 7, DesLocation = "Mesa junto a la ventana", IDLocation = 1, IDBussiness = business, attending = 1 })))[0]["idUbicacion"];
 
         static Task<HttpResponseMessage> NewProduct(int business, string name) =>
             Post("API/PRILAZA/Product/SetAddProductOnInventory", new { Name = name, IdTypeProd = 1, IdOriginProd = 2, IdInUnid = 3, IdBusiness = business, IdFam = 4, Cant = "5", Cost = "10.25", Price = "19.50", IdProveedor = "P1", UrlImg = "taco.png", TypeImg = "1", idUsuario = "9" });
@@ -55,6 +55,7 @@ namespace API_PRILAZA.Tests
             Assert.Equal("Bebidas", (string)added["Table"][0]["Familia"]);
             var families = await Read(Client.GetAsync("API/PRILAZA/Catalog/GetFamily"));
             Assert.Contains(families, family => (int)family["idNegocio"] == business && (string)family["Familia"] == "Bebidas");
+            Assert.Equal(HttpStatusCode.NotFound, (await Post("API/PRILAZA/Catalog/SetFamily", new { Negocio = "Centro", Familia = "Bebidas" })).StatusCode);
         }
 
         [Fact]
@@ -62,7 +63,7 @@ namespace API_PRILAZA.Tests
         {
             int business = NewId();
             var category = new { Name = "Postres", IdTypeProd = 1, IdOriginProd = 0, IdNegocio = business };
-            var added = await Read(Post("API/PRILAZA/Category/SetAddProductOnInventory", category));
+            var added = await Read(Post("API/PRILAZA/Category/SetAddCategory", category));
             Assert.Equal(1, (int)added[0]["RESPONSESQL"]);
             var listed = await Read(Client.GetAsync("API/PRILAZA/Category/GetCategoryByBusiness/" + business));
             Assert.Equal((int)added[0]["idCategoria"], (int)listed.Single()["idCategoria"]);
@@ -77,7 +78,7 @@ namespace API_PRILAZA.Tests
             Assert.Null(row["Pwd"]);
             int id = (int)row["idCliente"];
             Assert.Equal(email, (string)(await Read(Client.GetAsync("API/PRILAZA/Client/GetClientByID/" + id)))["Table"][0]["email"]);
-            Assert.Contains(await Read(Client.GetAsync("API/PRILAZA/Client/GetClientAllBusiness/0")), client => (int)client["idCliente"] == id);
+            Assert.Contains(await Read(Client.GetAsync("API/PRILAZA/Client/GetClientAllBusiness/" + id)), client => (int)client["idCliente"] == id);
         }
 
         [Fact]
@@ -129,8 +130,8 @@ namespace API_PRILAZA.Tests
         [Fact]
         public async Task MenuEntryIsAdded()
         {
-            var entry = await Read(Post("API/PRILAZA/Menu/SetAddMenuByBusines", new { cveCarta = 1, IdInventario = 2, IdCategoria = 3, IdExon = 4, IdElaboraUb = 5, IdHorario = 6, nombre = 7, descripcion = 8, idDependencia = 9, IdNegocio = 10 }));
-            Assert.Equal(7, (int)entry[0]["nombre"]);
+            var entry = await Read(Post("API/PRILAZA/Menu/SetAddMenuByBusines", new { cveCarta = 1, IdInventario = 2, IdCategoria = 3, IdExon = 4, IdElaboraUb = 5, IdHorario = 6, nombre = "Enchiladas", descripcion = "Verdes con pollo", idDependencia = 9, IdNegocio = 10 }));
+            Assert.Equal("Verdes con pollo", (string)entry[0]["descripcion"]);
             Assert.Equal(10, (int)entry[0]["IdNegocio"]);
         }
 
@@ -164,8 +165,8 @@ namespace API_PRILAZA.Tests
             Assert.Equal(client, (int)(await Read(Client.GetAsync("API/PRILAZA/Payment/GetPaymentByClient/" + client))).Single()["idCliente"]);
             var inBusiness = await Read(Client.GetAsync($"API/PRILAZA/Payment/GetPaymentByClientByBusiness/{client}/{business}"));
             Assert.Equal("Tarjeta de credito", (string)inBusiness.Single()["TipoPago"]);
-            var card = await Read(Post("API/PRILAZA/Payment/SetCardPayClient", new { tarjeta = 4321, chain = 1, usuarioOpen = 5, Idcliente = client, IdtipoTarjeta = 2, Idnegocio = business }));
-            Assert.Equal(4321, (int)card[0]["tarjeta"]);
+            var card = await Read(Post("API/PRILAZA/Payment/SetCardPayClient", new { tarjeta = 4111111111111111, chain = 1, usuarioOpen = 5, Idcliente = client, IdtipoTarjeta = 2, Idnegocio = business }));
+            Assert.Equal("4111111111111111", (string)card[0]["tarjeta"]);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace API_PRILAZA.Conection
             }
             catch (Exception ex)
             {
-                throw new System.Exception(ex.ToString(), ex);
+                throw new System.Exception(ex.Message.Split('\r', '\n')[0], ex);
             }
             finally
             {
@@ -69,7 +69,7 @@ namespace API_PRILAZA.Conection
             }
             catch (Exception ex)
             {
-                throw new System.Exception(ex.ToString(), ex);
+                throw new System.Exception(ex.Message.Split('\r', '\n')[0], ex);
             }
             finally
             {
@@ -100,7 +100,7 @@ namespace API_PRILAZA.Conection
             }
             catch (Exception ex)
             {
-                throw new System.Exception(ex.ToString(), ex);
+                throw new System.Exception(ex.Message.Split('\r', '\n')[0], ex);
             }
             finally
             {

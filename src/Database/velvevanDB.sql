@@ -25,11 +25,11 @@ CREATE TABLE IF NOT EXISTS cliente (idCliente INT AUTO_INCREMENT PRIMARY KEY, no
 CREATE TABLE IF NOT EXISTS empleado (idEmpleado INT AUTO_INCREMENT PRIMARY KEY, nombre VARCHAR(100), apellido1 VARCHAR(100),
   apellido2 VARCHAR(100), telefono VARCHAR(20), idNegocio INT, CveEmpleado VARCHAR(50) NOT NULL UNIQUE, Pwd CHAR(64) NOT NULL);
 
-CREATE TABLE IF NOT EXISTS ubicacion (idUbicacion INT AUTO_INCREMENT PRIMARY KEY, CveLocation INT, DesLocation INT,
+CREATE TABLE IF NOT EXISTS ubicacion (idUbicacion INT AUTO_INCREMENT PRIMARY KEY, CveLocation INT, DesLocation VARCHAR(200),
   IDLocation INT, idNegocio INT NOT NULL, attending INT, Status INT NOT NULL DEFAULT 1, idOrden INT);
 
 CREATE TABLE IF NOT EXISTS menu (idMenu INT AUTO_INCREMENT PRIMARY KEY, cveCarta INT, IdInventario INT, IdCategoria INT,
-  IdExon INT, IdElaboraUb INT, IdHorario INT, nombre INT, descripcion INT, idDependencia INT, IdNegocio INT);
+  IdExon INT, IdElaboraUb INT, IdHorario INT, nombre VARCHAR(100), descripcion VARCHAR(500), idDependencia INT, IdNegocio INT);
 
 CREATE TABLE IF NOT EXISTS inventario (idInventario INT AUTO_INCREMENT PRIMARY KEY, nombre VARCHAR(100) NOT NULL,
   idTipoProd INT, idOrigenProd INT, idUnidades INT, idNegocio INT NOT NULL, idFamilia INT, cantidad INT,
@@ -44,7 +44,7 @@ CREATE TABLE IF NOT EXISTS ordenDetalle (idDetalle INT AUTO_INCREMENT PRIMARY KE
 CREATE TABLE IF NOT EXISTS pagoCliente (idPago INT AUTO_INCREMENT PRIMARY KEY, idCliente INT NOT NULL,
   idTipoPago INT NOT NULL, idNegocio INT);
 
-CREATE TABLE IF NOT EXISTS tarjetaCliente (idTarjeta INT AUTO_INCREMENT PRIMARY KEY, tarjeta INT, chain INT,
+CREATE TABLE IF NOT EXISTS tarjetaCliente (idTarjeta INT AUTO_INCREMENT PRIMARY KEY, tarjeta VARCHAR(19), chain INT,
   usuarioOpen INT, idCliente INT NOT NULL, tipoCard INT);
 
 DELIMITER //
@@ -128,7 +128,7 @@ CREATE OR REPLACE PROCEDURE SP_GetCteBusinessData(IN user VARCHAR(150), IN passw
   CALL SP_GetCteBusinessDataByID((SELECT c.idCliente FROM cliente c WHERE c.email = user AND c.Pwd = SHA2(password, 256) AND c.status = 1)) //
 
 -- Location: idOrden holds the open order that locks it
-CREATE OR REPLACE PROCEDURE SP_setLocationOnBussines(IN CveLocation INT, IN DesLocation INT, IN IDLocation INT,
+CREATE OR REPLACE PROCEDURE SP_setLocationOnBussines(IN CveLocation INT, IN DesLocation VARCHAR(200), IN IDLocation INT,
   IN IDBussiness INT, IN attending INT)
 BEGIN
   INSERT INTO ubicacion (CveLocation, DesLocation, IDLocation, idNegocio, attending)
@@ -155,7 +155,7 @@ CREATE OR REPLACE PROCEDURE SP_getOrderLocationDetail(IN idUbicacion INT, IN IdO
 
 -- Menu
 CREATE OR REPLACE PROCEDURE SP_setCreateMenu(IN cveCarta INT, IN IdInventario INT, IN IdCategoria INT, IN IdExon INT,
-  IN IdElaboraUb INT, IN IdHorario INT, IN nombre INT, IN descripcion INT, IN idDependencia INT, IN IdNegocio INT)
+  IN IdElaboraUb INT, IN IdHorario INT, IN nombre VARCHAR(100), IN descripcion VARCHAR(500), IN idDependencia INT, IN IdNegocio INT)
 BEGIN
   INSERT INTO menu (cveCarta, IdInventario, IdCategoria, IdExon, IdElaboraUb, IdHorario, nombre, descripcion, idDependencia, IdNegocio)
     VALUES (cveCarta, IdInventario, IdCategoria, IdExon, IdElaboraUb, IdHorario, nombre, descripcion, idDependencia, IdNegocio);
@@ -213,7 +213,7 @@ CREATE OR REPLACE PROCEDURE SP_GetPaymentByClietByBusiness(IN id_cliente INT, IN
   SELECT p.*, t.TipoPago FROM pagoCliente p JOIN tipoPago t ON t.idTipoPago = p.idTipoPago
   WHERE p.idCliente = id_cliente AND p.idNegocio = id_negocio ORDER BY p.idPago //
 
-CREATE OR REPLACE PROCEDURE SP_SetAddCardClient(IN tarjeta INT, IN chain INT, IN usuarioOpen INT, IN idCliente INT, IN tipoCard INT)
+CREATE OR REPLACE PROCEDURE SP_SetAddCardClient(IN tarjeta VARCHAR(19), IN chain INT, IN usuarioOpen INT, IN idCliente INT, IN tipoCard INT)
 BEGIN
   INSERT INTO tarjetaCliente (tarjeta, chain, usuarioOpen, idCliente, tipoCard) VALUES (tarjeta, chain, usuarioOpen, idCliente, tipoCard);
   SELECT * FROM tarjetaCliente WHERE idTarjeta = LAST_INSERT_ID();

@@ -43,6 +43,7 @@ namespace API_PRILAZA.Controllers.Category
         }
         [HttpPost]
         [Route("SetAddProductOnInventory")]
+        [Route("SetAddCategory")]
         public IHttpActionResult SetAddCategory(dynamic data)
         {
             try

@@ -34,7 +34,7 @@ namespace API_PRILAZA.Controllers.Client
 
                 if (!rg.IsMatch(Pwd))
                 {
-                    throw new HttpResponseException(new HttpResponseMessage(HttpStatusCode.NotFound) { ReasonPhrase = "Tu password no cumple con las politicas" });
+                    return ResponseMessage(new HttpResponseMessage(HttpStatusCode.NotFound) { ReasonPhrase = "Tu password no cumple con las politicas" });
                 }
 
                 DataSet ds = new DataSet();
@@ -105,7 +105,7 @@ namespace API_PRILAZA.Controllers.Client
             try
             {
 
-                if (id > 0)
+                if (id < 0)
                 {
                     return NotFound();
                 }

@@ -136,7 +136,7 @@ namespace API_PRILAZA.Controllers.Location
             try
             {
                 int paramIdUbicacion = data["CveLocation"];
-                int paramDescUbicacion = data["DesLocation"];
+                string paramDescUbicacion = data["DesLocation"];
                 int paramIdLocation = data["IDLocation"];
                 int paramIdBussiness = data["IDBussiness"];
                 int paramAttending = data["attending"];

@@ -29,8 +29,8 @@ namespace API_PRILAZA.Controllers.Menu
                 int IdExon= data["IdExon"];
                 int IdElaboraUb= data["IdElaboraUb"];
                 int IdHorario = data["IdHorario"];
-                int nombre = data["nombre"];
-                int descripcion = data["descripcion"];
+                string nombre = data["nombre"];
+                string descripcion = data["descripcion"];
                 int idDependencia = data["idDependencia"];
                 int IdNegocio = data["IdNegocio"];
 

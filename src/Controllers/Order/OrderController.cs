@@ -102,7 +102,7 @@ namespace API_PRILAZA.Controllers.Order
                         new SqlParameter("@idCliente", idClient),
                         new SqlParameter("@userAtiende", userAtiende),
                         new SqlParameter("@idUbicacion", idLocation),
-                        new SqlParameter("@idInventario ", idInventario),
+                        new SqlParameter("@idInventario", idInventario),
                         new SqlParameter("@Cantidad", cantidad),
                         new SqlParameter("@UserSurte", userSurte),
                         new SqlParameter("@Negocio", negocio)

@@ -155,7 +155,7 @@ namespace API_PRILAZA.Controllers.Payment
                     return NotFound();
                 }
 
-                var Card = (int)data["tarjeta"];
+                var Card = (string)data["tarjeta"];
                 var Chain = (int)data["chain"];
                 var Usuario = (int)data["usuarioOpen"];
                 var IdClient = (int)data["Idcliente"];
