@@ -18,10 +18,9 @@ namespace API_PRILAZA.Controllers.Category
         {
             try
             {
-                int int_Business = id;
                 ClsConection oClsconection = new ClsConection();
                 SqlParameter[] oSqlParameters = {
-                    new SqlParameter("@Negocio", int_Business),
+                    new SqlParameter("@Negocio", id),
                    };
                 DataSet dsClient = oClsconection.ExecuteCommand(oClsconection.getConectionSQL(), ClsQry.GetCategoryByBusiness, oSqlParameters);
 

@@ -37,7 +37,6 @@ namespace API_PRILAZA.Controllers.Client
                     return ResponseMessage(new HttpResponseMessage(HttpStatusCode.NotFound) { ReasonPhrase = "Tu password no cumple con las politicas" });
                 }
 
-                DataSet ds = new DataSet();
                 ClsConection conection = new ClsConection();
                 SqlParameter[] par = new SqlParameter[7];
                 par[0] = new SqlParameter("@nombre", nombre);
@@ -48,7 +47,7 @@ namespace API_PRILAZA.Controllers.Client
                 par[5] = new SqlParameter("@Pwd", Pwd);
                 par[6] = new SqlParameter("@email", email);
 
-                ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.SetClient, par);
+                DataSet ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.SetClient, par);
 
                 if (ds.Tables[0].Rows.Count == 0)
                 {
@@ -77,11 +76,10 @@ namespace API_PRILAZA.Controllers.Client
                     return NotFound();
                 }
 
-                DataSet ds = new DataSet();
                 ClsConection conection = new ClsConection();
                 SqlParameter[] par = new SqlParameter[1];
                 par[0] = new SqlParameter("@IDser", id);
-                ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.GetCteBusinessDataByID, par);
+                DataSet ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.GetCteBusinessDataByID, par);
 
                 if (ds.Tables[0].Rows.Count == 0)
                 {
@@ -110,10 +108,9 @@ namespace API_PRILAZA.Controllers.Client
                     return NotFound();
                 }
 
-                DataTable dt = new DataTable();
                 ClsConection conection = new ClsConection();
                 
-                dt = conection.ExecuteDataTable(conection.getConectionSQL(), ClsQry.GetAllCtesBusiness);
+                DataTable dt = conection.ExecuteDataTable(conection.getConectionSQL(), ClsQry.GetAllCtesBusiness);
 
                 if (dt.Rows.Count == 0)
                 {
@@ -142,13 +139,12 @@ namespace API_PRILAZA.Controllers.Client
                 int id = data["id"];
                 int status = data["status"];
                 
-                DataSet ds = new DataSet();
                 ClsConection conection = new ClsConection();
                 SqlParameter[] par = new SqlParameter[2];
                 par[0] = new SqlParameter("@ID", id);
                 par[1] = new SqlParameter("@status", status);
 
-                ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.SetClientChangeStatus, par);
+                DataSet ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.SetClientChangeStatus, par);
 
                 if (ds.Tables[0].Rows.Count == 0)
                 {
@@ -178,14 +174,13 @@ namespace API_PRILAZA.Controllers.Client
                 int userMedia = data["userMedia"];
                 int redMedia = data["redMedia"];
 
-                DataSet ds = new DataSet();
                 ClsConection conection = new ClsConection();
                 SqlParameter[] par = new SqlParameter[3];
                 par[0] = new SqlParameter("@ID", id);
                 par[1] = new SqlParameter("@usuario", userMedia);
                 par[2] = new SqlParameter("@socialLogin", redMedia);
 
-                ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.SetClientMediaMedia, par);
+                DataSet ds = conection.ExecuteCommand(conection.getConectionSQL(), ClsQry.SetClientMediaMedia, par);
 
                 if (ds.Tables[0].Rows.Count == 0)
                 {

@@ -22,12 +22,11 @@ namespace API_PRILAZA.Controllers.Employee
                 string telefono = data["telefono"];
                 int IdNegocio = data["IdNegocio"];
                 string CveEmpleado = data["CveEmpleado"];
-                DataSet ds = new DataSet();
                 Conection.ClsConection objConection = new Conection.ClsConection();
                 SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@nombre", nombre), new SqlParameter("@apellido1", apellido1),
                     new SqlParameter("@apellido2",apellido2), new SqlParameter("@telefono",telefono), new SqlParameter("@IdNegocio",IdNegocio),
                 new SqlParameter("@CveEmployee",CveEmpleado)};
-                ds = objConection.ExecuteCommand(objConection.getConectionSQL(), Conection.ClsQry.SetEmployee, parameters);
+                DataSet ds = objConection.ExecuteCommand(objConection.getConectionSQL(), Conection.ClsQry.SetEmployee, parameters);
                 if (ds.Tables[0].Rows.Count == 0)
                     return NotFound();
                 dynamic jsonDynamic = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(ds));

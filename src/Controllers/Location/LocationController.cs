@@ -18,13 +18,11 @@ namespace API_PRILAZA.Controllers.Location
         {
             try
             {
-                int paramId = id;
-                int paramIdOrder = idOrder;
                 ClsConection clsCon = new ClsConection();
                 SqlParameter[] parameters =
                 {
-                    new SqlParameter("@idUbicacion", paramId),
-                    new SqlParameter("@IdOrden", paramIdOrder),
+                    new SqlParameter("@idUbicacion", id),
+                    new SqlParameter("@IdOrden", idOrder),
                 };
                 var data = clsCon.ExecuteCommand(clsCon.getConectionSQL(), ClsQry.GetOrderLocationDetail, parameters);
                 if (data.Tables[0].Rows.Count == 0)
@@ -48,11 +46,10 @@ namespace API_PRILAZA.Controllers.Location
         {
             try
             {
-                int paramId = id;
                 ClsConection clsCon = new ClsConection();
                 SqlParameter[] parameters =
                 {
-                    new SqlParameter("@idUbicacion", paramId),
+                    new SqlParameter("@idUbicacion", id),
                 };
                 var data = clsCon.ExecuteCommand(clsCon.getConectionSQL(), ClsQry.GetLocationOnBussinessByID, parameters);
                 if (data.Tables[0].Rows.Count == 0)
@@ -77,11 +74,10 @@ namespace API_PRILAZA.Controllers.Location
         {
             try
             {
-                int paramId = id;
                 ClsConection clsCon = new ClsConection();
                 SqlParameter[] parameters =
                 {
-                    new SqlParameter("@idBussiness", paramId),
+                    new SqlParameter("@idBussiness", id),
                 };
                 var data = clsCon.ExecuteCommand(clsCon.getConectionSQL(), ClsQry.GetLocationOnBussiness, parameters);
                 if (data.Tables[0].Rows.Count == 0)

@@ -28,14 +28,13 @@ namespace API_PRILAZA.Controllers.Login
                 string _User = data["UserBusiness"];
                 string _Password = data["Pwd"];
 
-                DataSet _ds = new DataSet();
                 ClsConection _conn = new ClsConection();
 
                 SqlParameter[] parameters = new SqlParameter[]
                 { new SqlParameter("@user", _User),
                   new SqlParameter("@password", _Password) };
 
-                _ds = _conn.ExecuteCommand(_conn.getConectionSQL(), ClsQry.GetEmployedData, parameters);
+                DataSet _ds = _conn.ExecuteCommand(_conn.getConectionSQL(), ClsQry.GetEmployedData, parameters);
 
                 // Tables[0] assumes the query always returns at least one result set; zero rows
                 // means no matching credentials.
@@ -69,7 +68,6 @@ namespace API_PRILAZA.Controllers.Login
 
                 string _User = data["User"];
                 string _Password = data["Pwd"];
-                DataSet _ds = new DataSet();
                 ClsConection _conn = new ClsConection();
 
                 SqlParameter[] parameters =
@@ -78,7 +76,7 @@ namespace API_PRILAZA.Controllers.Login
                     new SqlParameter("@password", _Password)
                 };
 
-                _ds = _conn.ExecuteCommand(_conn.getConectionSQL(), ClsQry.GetCteBusinessData, parameters);
+                DataSet _ds = _conn.ExecuteCommand(_conn.getConectionSQL(), ClsQry.GetCteBusinessData, parameters);
 
                 if (_ds.Tables[0].Rows.Count == 0)
                     return NotFound();

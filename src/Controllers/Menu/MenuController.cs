@@ -47,9 +47,7 @@ namespace API_PRILAZA.Controllers.Menu
                     new SqlParameter("@idDependencia",idDependencia),
                     new SqlParameter("@IdNegocio",IdNegocio),
                 };
-                string lstrQry = ClsQry.SetCreateMenu;
-
-                DataSet ds = clsConnection.ExecuteCommand(clsConnection.getConectionSQL(), lstrQry, lstrParameter);
+                DataSet ds = clsConnection.ExecuteCommand(clsConnection.getConectionSQL(), ClsQry.SetCreateMenu, lstrParameter);
                 if (ds.Tables[0].Rows.Count == 0)
                     return NotFound();
 

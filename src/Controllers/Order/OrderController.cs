@@ -30,11 +30,9 @@ namespace API_PRILAZA.Controllers.Order
 
             try
             {
-                int _Id = id;
-
                 ClsConection ClsConection = new ClsConection();
                 SqlParameter[] sqlParams = {
-                        new SqlParameter("@IdOrder", _Id)
+                        new SqlParameter("@IdOrder", id)
                     };
 
                 DataSet DT = ClsConection.ExecuteCommand(ClsConection.getConectionSQL(),

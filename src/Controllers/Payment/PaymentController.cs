@@ -39,7 +39,6 @@ namespace API_PRILAZA.Controllers.Payment
         [Route("GetPaymentByClient/{id}")]
         public IHttpActionResult GetPaymentByClient(int id)
         {
-            var idCliente = 0;
             try
             {
                 if (id <= 0)
@@ -47,12 +46,10 @@ namespace API_PRILAZA.Controllers.Payment
                     return NotFound();
                 }
 
-                idCliente = id;
-
                 ClsConection objConn = new ClsConection();
 
                 SqlParameter[] parameters = {
-                    new SqlParameter("@id",idCliente)
+                    new SqlParameter("@id",id)
                 };
 
                 DataSet dtMensaje = objConn.ExecuteCommand(objConn.getConectionSQL(), ClsQry.GetPaymentByCliet, parameters);
@@ -74,7 +71,6 @@ namespace API_PRILAZA.Controllers.Payment
         [Route("GetPaymentByClientByBusiness/{id}/{idNegocio}")]
         public IHttpActionResult GetPaymentByClientByBusiness(int id,int idNegocio)
         {
-            var idCliente = 0;
             try
             {
                 if (id <= 0)
@@ -82,12 +78,10 @@ namespace API_PRILAZA.Controllers.Payment
                     return NotFound();
                 }
 
-                idCliente = id;
-
                 ClsConection objConn = new ClsConection();
 
                 SqlParameter[] parameters = {
-                    new SqlParameter("@id_cliente",idCliente),
+                    new SqlParameter("@id_cliente",id),
                     new SqlParameter("@id_negocio",idNegocio)
                 };
 

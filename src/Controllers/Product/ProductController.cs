@@ -20,11 +20,10 @@ namespace API_PRILAZA.Controllers.Product
         {
             try
             {
-                int idBusiness = id;
                 ClsConection objDr = new ClsConection();
                 SqlParameter[] cmdParamInsert = new SqlParameter[1];
 
-                cmdParamInsert[0] = new SqlParameter("@IdBusiness", idBusiness);
+                cmdParamInsert[0] = new SqlParameter("@IdBusiness", id);
 
                 var dtsOrderDetailLoad = objDr.ExecuteCommand(objDr.getConectionSQL(), ClsQry.GetProductListByBusinees, cmdParamInsert);
                 if (dtsOrderDetailLoad.Tables[0].Rows.Count == 0)
