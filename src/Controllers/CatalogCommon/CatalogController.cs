@@ -47,15 +47,15 @@ namespace API_PRILAZA.Controllers.CatalogCommon
             try
             {
                 ClsConection oClsconection = new ClsConection();
-                DataTable dtGenere = oClsconection.ExecuteDataTable(oClsconection.getConectionSQL(), ClsQry.GetFamily);
+                DataTable dtFamily = oClsconection.ExecuteDataTable(oClsconection.getConectionSQL(), ClsQry.GetFamily);
 
                 
-                if (dtGenere.Rows.Count == 0)
+                if (dtFamily.Rows.Count == 0)
                 {
                     return NotFound();
                 }
 
-                var listFamily = Deserializable(dtGenere);
+                var listFamily = Deserializable(dtFamily);
                 return Json(listFamily);
             }
             catch (Exception ex)

@@ -22,14 +22,14 @@ namespace API_PRILAZA.Controllers.Category
                 SqlParameter[] oSqlParameters = {
                     new SqlParameter("@Negocio", id),
                    };
-                DataSet dsClient = oClsconection.ExecuteCommand(oClsconection.getConectionSQL(), ClsQry.GetCategoryByBusiness, oSqlParameters);
+                DataSet dsCategory = oClsconection.ExecuteCommand(oClsconection.getConectionSQL(), ClsQry.GetCategoryByBusiness, oSqlParameters);
 
-                if (dsClient.Tables[0].Rows.Count == 0)
+                if (dsCategory.Tables[0].Rows.Count == 0)
                 {
                     return NotFound();
                 }
 
-                var list = Deserializable(dsClient.Tables[0]);
+                var list = Deserializable(dsCategory.Tables[0]);
                 return Json(list);
             }
             catch (Exception ex)
@@ -60,14 +60,14 @@ namespace API_PRILAZA.Controllers.Category
                 ClsConection oClsconection = new ClsConection();
                 SqlParameter[] oSqlParameters = { new SqlParameter("@nombre", StrName), new SqlParameter("@Descripcion", IdTypeProd), new SqlParameter("@Dependencia", IdOriginProd), new SqlParameter("@IdNegocio", IdNegocio)};
 
-                DataSet dsClient = oClsconection.ExecuteCommand(oClsconection.getConectionSQL(), ClsQry.SetAddCategory, oSqlParameters);
+                DataSet dsCategory = oClsconection.ExecuteCommand(oClsconection.getConectionSQL(), ClsQry.SetAddCategory, oSqlParameters);
 
-                if (dsClient.Tables[0].Rows[0]["RESPONSESQL"].ToString() == "0")
+                if (dsCategory.Tables[0].Rows[0]["RESPONSESQL"].ToString() == "0")
                 {
                     return NotFound();
                 }
 
-                var list = Deserializable(dsClient.Tables[0]);
+                var list = Deserializable(dsCategory.Tables[0]);
                 return Json(list);
 
             }

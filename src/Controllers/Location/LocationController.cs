@@ -131,7 +131,7 @@ namespace API_PRILAZA.Controllers.Location
         {
             try
             {
-                int paramIdUbicacion = data["CveLocation"];
+                int paramCveLocation = data["CveLocation"];
                 string paramDescUbicacion = data["DesLocation"];
                 int paramIdLocation = data["IDLocation"];
                 int paramIdBussiness = data["IDBussiness"];
@@ -139,7 +139,7 @@ namespace API_PRILAZA.Controllers.Location
                 ClsConection clsCon = new ClsConection();
                 SqlParameter[] parameters =
                 {
-                    new SqlParameter("@CveLocation", paramIdUbicacion),
+                    new SqlParameter("@CveLocation", paramCveLocation),
                     new SqlParameter("@DesLocation", paramDescUbicacion),
                     new SqlParameter("@IDLocation", paramIdLocation),
                     new SqlParameter("@IDBussiness", paramIdBussiness),

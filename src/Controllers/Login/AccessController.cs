@@ -24,7 +24,7 @@ namespace API_PRILAZA.Controllers.Login
                 if (data == null)
                     return NotFound();
 
-                // A missing key yields null, which is sent as a null parameter value.
+                // A missing key yields null; a parameter whose value is null is not sent, so the procedure answers an error.
                 string _User = data["UserBusiness"];
                 string _Password = data["Pwd"];
 

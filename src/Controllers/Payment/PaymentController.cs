@@ -113,14 +113,14 @@ namespace API_PRILAZA.Controllers.Payment
 
                 var idCliente = (int)data["cliente"];
                 var idtipo = (int)data["tipo"];
-                var idEstatus = (int)data["negocio"];
+                var idNegocio = (int)data["negocio"];
 
                 ClsConection objConn = new ClsConection();
 
                 SqlParameter[] parameters = {
                     new SqlParameter("@id",idCliente),
                     new SqlParameter("@id_cliente",idtipo),
-                    new SqlParameter("@id_negocio", idEstatus)
+                    new SqlParameter("@id_negocio", idNegocio)
                 };
 
                 DataSet dtMensaje = objConn.ExecuteCommand(objConn.getConectionSQL(), ClsQry.SetPaymentByCliet, parameters);

@@ -25,11 +25,11 @@ namespace API_PRILAZA.Controllers.Product
 
                 cmdParamInsert[0] = new SqlParameter("@IdBusiness", id);
 
-                var dtsOrderDetailLoad = objDr.ExecuteCommand(objDr.getConectionSQL(), ClsQry.GetProductListByBusinees, cmdParamInsert);
-                if (dtsOrderDetailLoad.Tables[0].Rows.Count == 0)
+                var dsProduct = objDr.ExecuteCommand(objDr.getConectionSQL(), ClsQry.GetProductListByBusinees, cmdParamInsert);
+                if (dsProduct.Tables[0].Rows.Count == 0)
                     return NotFound();
                 else
-                    return Json(clsJson.Deserializable(dtsOrderDetailLoad));
+                    return Json(clsJson.Deserializable(dsProduct));
 
 
             }
@@ -86,11 +86,11 @@ namespace API_PRILAZA.Controllers.Product
                 cmdParamInsert[12] = new SqlParameter("@idUsuario", idUsuario);
                 
 
-                var dtsOrderDetailLoad = objDr.ExecuteCommand(objDr.getConectionSQL(), ClsQry.SetProductoAddInventory, cmdParamInsert);
-                if (dtsOrderDetailLoad.Tables[0].Rows[0]["RESPONSESQL"].ToString()=="0")
+                var dsProduct = objDr.ExecuteCommand(objDr.getConectionSQL(), ClsQry.SetProductoAddInventory, cmdParamInsert);
+                if (dsProduct.Tables[0].Rows[0]["RESPONSESQL"].ToString()=="0")
                     return NotFound();
                 else
-                    return Json(clsJson.Deserializable(dtsOrderDetailLoad.Tables[0]));
+                    return Json(clsJson.Deserializable(dsProduct.Tables[0]));
 
 
             }
